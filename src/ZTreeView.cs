@@ -121,6 +121,15 @@ namespace ZCustomControl.Controls
             "SelectedViewItemChanged", RoutingStrategy.Bubble, typeof(RoutedEventHandler), typeof(ZTreeView));
 
         /// <summary>
+        /// 当前选中项更改事件
+        /// </summary>
+        public event RoutedEventHandler SelectedViewItemChanged
+        {
+            add { AddHandler(SelectedViewItemChangedEvent, value); }
+            remove { RemoveHandler(SelectedViewItemChangedEvent, value); }
+        }
+
+        /// <summary>
         /// 当选中某项的时候，是否将选中的项展开
         /// </summary>
         public bool IsExpandedWhenSelected
@@ -259,11 +268,16 @@ namespace ZCustomControl.Controls
                 NoDataIcon = new BitmapImage(new System.Uri(@"pack://application:,,,/ZCustomControl;component/Images/NoDataGray.png", System.UriKind.Absolute));
             }
 
+            // The mouse handlers are added only with the first template, so a new Template or Style
+            // does not add the same handler once more.
+            if (_hasTemplateApplied)
+            {
+                return;
+            }
+
             // BringItemIntoView reads this flag to decide whether it must force the template to be
             // built itself.
             _hasTemplateApplied = true;
-            // Handlers are added every time a template is applied, so applying the template again
-            // adds the same handler once more.
             PreviewMouseRightButtonDown += ZTreeView_PreviewMouseRightButtonDown;
             PreviewMouseRightButtonUp += ZTreeView_PreviewMouseRightButtonUp;
 
@@ -272,6 +286,16 @@ namespace ZCustomControl.Controls
 
             MouseMove += ZTreeView_MouseMove;
             PreviewMouseDoubleClick += ZTreeView_PreviewMouseDoubleClick;
+        }
+
+        /// <summary>
+        /// 树的选中项改变时，当前选中项随之改变
+        /// </summary>
+        /// <param name="e">事件</param>
+        protected override void OnSelectedItemChanged(RoutedPropertyChangedEventArgs<object> e)
+        {
+            base.OnSelectedItemChanged(e);
+            SetCurrentValue(SelectedViewItemProperty, e.NewValue as ViewItemModel);
         }
         #endregion
 
@@ -290,6 +314,8 @@ namespace ZCustomControl.Controls
             {
                 return;
             }
+
+            tv.RaiseEvent(new RoutedEventArgs(SelectedViewItemChangedEvent, tv));
 
             ViewItemModel newVim = e.NewValue as ViewItemModel;
             // A null selection is ignored, and so is setting the same instance again.
@@ -591,9 +617,9 @@ namespace ZCustomControl.Controls
                 // remaining levels are skipped.
                 if (currentNode != null)
                 {
-                    // Every ancestor on the path is expanded, but the target itself is only
-                    // brought into view, not expanded.
-                    bool isExpandNode = (stack.Count > 0) ? true : false;
+                    // Every ancestor on the path is expanded; the target itself is expanded only
+                    // when IsExpandedWhenSelected is set.
+                    bool isExpandNode = (stack.Count > 0) ? true : _isExpandedWhenSelected;
                     currentNode = BringIntoView(vim, currentNode, isExpandNode);
                 }
             }
