@@ -76,7 +76,7 @@ namespace ZCustomControl.Controls
             "RegionCount",
             typeof(int),
             typeof(Waiting),
-            new PropertyMetadata(16));
+            new PropertyMetadata(16, OnRegionCountPropertyChangedCallback));
 
         /// <summary>
         /// 小圆点数依赖属性
@@ -293,6 +293,22 @@ namespace ZCustomControl.Controls
         }
 
         /// <summary>
+        /// 刻度总数属性改变时的回调
+        /// </summary>
+        /// <param name="d">依赖对象</param>
+        /// <param name="e">事件</param>
+        private static void OnRegionCountPropertyChangedCallback(DependencyObject d, DependencyPropertyChangedEventArgs e)
+        {
+            Waiting wait = d as Waiting;
+            // Before OnApplyTemplate there are no tables yet; they are built there at the new count.
+            if (wait == null || wait._sinValueArray == null)
+            {
+                return;
+            }
+            wait.InitRegionPositionFactors();
+        }
+
+        /// <summary>
         /// 画布被卸载事件
         /// </summary>
         /// <param name="sender">对象</param>
@@ -374,9 +390,12 @@ namespace ZCustomControl.Controls
                 // Dot 0 is fully opaque and leads the ring; later dots fade out behind it.
                 dot.Opacity = 1 - i * dif;
                 _dotList.Add(dot);
-                // Each dot goes both into the list, which the tick handler walks by index, and
-                // onto the canvas, which draws it.
-                _canvas.Children.Add(dot);
+                // Each dot goes into the list, which the tick handler walks by index, and onto the
+                // canvas, which draws it, when the template has one.
+                if (_canvas != null)
+                {
+                    _canvas.Children.Add(dot);
+                }
             }
         }
 
@@ -426,6 +445,9 @@ namespace ZCustomControl.Controls
         /// </summary>
         private void InitAnimationTimer()
         {
+            // A timer from an earlier template is stopped, so it does not keep ticking beside the
+            // new one.
+            Stop();
             _animationTimer = new DispatcherTimer(DispatcherPriority.Normal, Dispatcher);
             // At 63 ms per step, the default 16 regions make one full turn in about one second.
             _animationTimer.Interval = new System.TimeSpan(0, 0, 0, 0, 63);
