@@ -332,23 +332,23 @@ namespace ZCustomControl.Controls
             }
 
             // The whole tree is flattened so a node at any depth can be matched by its Id.
-            List<ViewItemModel> l = new List<ViewItemModel>();
+            List<ViewItemModel> allNodes = new List<ViewItemModel>();
             foreach (ViewItemModel vm in tv.ItemsSource)
             {
-                l.AddRange(ViewItemModelHelper.GetAllTreeNode(vm));
+                allNodes.AddRange(ViewItemModelHelper.GetAllTreeNode(vm));
             }
 
             // Matching is by Id, but the instance actually found in the tree is what gets passed
             // on. BringIntoView compares items by reference, so passing an equal copy would never
             // be found.
-            var t = l.Find(p => p.Id == newVim.Id);
+            var foundNode = allNodes.Find(p => p.Id == newVim.Id);
             // An Id that is not anywhere in the current tree is ignored silently.
-            if (t == null)
+            if (foundNode == null)
             {
                 return;
             }
 
-            tv.BringItemIntoView(t);
+            tv.BringItemIntoView(foundNode);
         }
         #endregion
 
@@ -366,8 +366,8 @@ namespace ZCustomControl.Controls
             // node behind.
             _rightButtonDownHitItem = null;
 
-            Point uos = e.GetPosition(this);
-            HitTestResult result = VisualTreeHelper.HitTest(this, uos);
+            Point mousePosition = e.GetPosition(this);
+            HitTestResult result = VisualTreeHelper.HitTest(this, mousePosition);
             if (result == null)
             {
                 return;
@@ -384,10 +384,10 @@ namespace ZCustomControl.Controls
         private void ZTreeView_PreviewMouseRightButtonUp(object sender, MouseButtonEventArgs e)
         {
             //  这个事件是继右键按下事件后的，因此拿得到node
-            Point uos = e.GetPosition(this);
+            Point mousePosition = e.GetPosition(this);
             // The node is found again at the release point, so the command receives the item under
             // the mouse when the button is let go.
-            HitTestResult result = VisualTreeHelper.HitTest(this, uos);
+            HitTestResult result = VisualTreeHelper.HitTest(this, mousePosition);
             if (result == null)
             {
                 return;
@@ -420,8 +420,8 @@ namespace ZCustomControl.Controls
         /// <param name="e">事件</param>
         private void ZTreeView_PreviewMouseDoubleClick(object sender, MouseButtonEventArgs e)
         {
-            Point uos = e.GetPosition(this);
-            HitTestResult result = VisualTreeHelper.HitTest(this, uos);
+            Point mousePosition = e.GetPosition(this);
+            HitTestResult result = VisualTreeHelper.HitTest(this, mousePosition);
             if (result == null)
             {
                 return;
@@ -535,8 +535,8 @@ namespace ZCustomControl.Controls
                 return false;
             }
 
-            Point uos = e.GetPosition(tv);
-            HitTestResult result = VisualTreeHelper.HitTest(tv, uos);
+            Point mousePosition = e.GetPosition(tv);
+            HitTestResult result = VisualTreeHelper.HitTest(tv, mousePosition);
             if (result == null)
             {
                 return false;
@@ -573,8 +573,8 @@ namespace ZCustomControl.Controls
                 return null;
             }
 
-            Point uos = e.GetPosition(tv);
-            HitTestResult result = VisualTreeHelper.HitTest(tv, uos);
+            Point mousePosition = e.GetPosition(tv);
+            HitTestResult result = VisualTreeHelper.HitTest(tv, mousePosition);
             if (result == null)
             {
                 return null;
