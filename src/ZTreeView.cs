@@ -470,7 +470,7 @@ namespace ZCustomControl.Controls
 
             // Dragging can start only when the press did not land inside a TextBox or a Button.
             // Without this check, selecting text or clicking a button would start a drag.
-            if (!IsHitUndragableControl(sender, e))
+            if (!IsHitDraggableControl(sender, e))
             {
                 return;
             }
@@ -522,12 +522,12 @@ namespace ZCustomControl.Controls
         #endregion
 
         /// <summary>
-        /// 判断是否点击在非拖拽控件上
+        /// 判断点击处是否可以开始拖拽
         /// </summary>
         /// <param name="sender">点击的那个对象</param>
         /// <param name="e">鼠标事件</param>
-        /// <returns>点击的是非拖拽控件则返回true，反之返回false</returns>
-        private bool IsHitUndragableControl(object sender, MouseButtonEventArgs e)
+        /// <returns>点击处可以开始拖拽（不在TextBox或Button内）则返回true，反之返回false</returns>
+        private bool IsHitDraggableControl(object sender, MouseButtonEventArgs e)
         {
             TreeView tv = sender as TreeView;
             if (tv == null)
