@@ -416,27 +416,27 @@ namespace ZCustomControl.Controls
             _cosValueArray[0] = 1;
 
             //一共移动的点的个数
-            int tm = RegionCount / 2;
-            // A share wm (20%) of the half turn is spread evenly over the steps. The other 80%
-            // grows with each step, so the dots speed up as they go down.
-            double wm = 0.2;
+            int halfRegionCount = RegionCount / 2;
+            // A share evenShare (20%) of the half turn is spread evenly over the steps. The other
+            // 80% grows with each step, so the dots speed up as they go down.
+            double evenShare = 0.2;
 
-            double current1 = Math.PI * wm / tm;
-            // Example with the default 16 regions: tm = 8, current1 = 0.2π/8 ≈ 0.0785, and
-            // current2 = 0.8π/36 ≈ 0.0698. At i = 8 the angle is 36·current2 + 8·current1 = π, the
-            // bottom of the circle.
-            double current2 = Math.PI * (1 - wm) / (tm * (1 + tm) / 2);
+            double evenStep = Math.PI * evenShare / halfRegionCount;
+            // Example with the default 16 regions: halfRegionCount = 8, evenStep = 0.2π/8 ≈ 0.0785,
+            // and growingStep = 0.8π/36 ≈ 0.0698. At i = 8 the angle is 36·growingStep + 8·evenStep
+            // = π, the bottom of the circle.
+            double growingStep = Math.PI * (1 - evenShare) / (halfRegionCount * (1 + halfRegionCount) / 2);
 
-            for (int i = 1; i <= tm; i++)
+            for (int i = 1; i <= halfRegionCount; i++)
             {
                 // i * (1 + i) is always even, so the integer division by 2 loses nothing.
-                double all = i * (1 + i) / 2 * current2 + current1 * i;
-                _sinValueArray[i] = Math.Sin(all);
-                // When RegionCount is even and i == tm, this writes to the same slot as index i,
-                // with an equal value.
-                _sinValueArray[RegionCount - i] = Math.Sin(Math.PI + Math.PI - all);
-                _cosValueArray[i] = Math.Cos(all);
-                _cosValueArray[RegionCount - i] = Math.Cos(Math.PI + Math.PI - all);
+                double angle = i * (1 + i) / 2 * growingStep + evenStep * i;
+                _sinValueArray[i] = Math.Sin(angle);
+                // When RegionCount is even and i == halfRegionCount, this writes to the same slot as
+                // index i, with an equal value.
+                _sinValueArray[RegionCount - i] = Math.Sin(Math.PI + Math.PI - angle);
+                _cosValueArray[i] = Math.Cos(angle);
+                _cosValueArray[RegionCount - i] = Math.Cos(Math.PI + Math.PI - angle);
             }
         }
 
