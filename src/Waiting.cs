@@ -500,8 +500,7 @@ namespace ZCustomControl.Controls
             // RegionCount is added so the modulo result is never negative while dotIndex ≤
             // RegionCount. For example, first = 0 and dot 3 with 16 regions gives (0 - 3 + 16) %
             // 16 = 13.
-            int index = (_firstDotPositionIndex - dotIndex + RegionCount) % RegionCount;
-            return index;
+            return (_firstDotPositionIndex - dotIndex + RegionCount) % RegionCount;
         }
 
         /// <summary>

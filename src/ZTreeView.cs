@@ -474,9 +474,7 @@ namespace ZCustomControl.Controls
             {
                 return;
             }
-            TreeViewItem hitTreeViewItem = GetHitTreeViewItem(sender, e);
-
-            _draggingItem = hitTreeViewItem;
+            _draggingItem = GetHitTreeViewItem(sender, e);
         }
 
         /// <summary>
@@ -580,8 +578,7 @@ namespace ZCustomControl.Controls
                 return null;
             }
 
-            TreeViewItem item = LVTreeHelper.GetAncestor<TreeViewItem>(result.VisualHit);
-            return item;
+            return LVTreeHelper.GetAncestor<TreeViewItem>(result.VisualHit);
         }
 
         /// <summary>
